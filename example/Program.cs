@@ -46,17 +46,17 @@ public static class Host
         b.AddComponent<TeamComponent>().teamIndex = team;
         b.AddComponent<HealthComponent>().health = 100f;
         if (motor) b.AddComponent<CharacterMotor>();
-        if (!owner && team == TeamIndex.Player)
+        if (owner)
+        {
+            m.AddComponent<MinionOwnership>().ownerMaster = owner;
+            m.AddComponent<BaseAI>();
+        }
+        else if (team == TeamIndex.Player)
         {
             m.AddComponent<PlayerCharacterMasterController>();
             b.AddComponent<SkillLocator>();
             b.AddComponent<GenericSkill>().stock = 4;
             body.skillLocator.primary.skillDef = new SkillDef();
-        }
-        else if (owner)
-        {
-            m.AddComponent<MinionOwnership>().ownerMaster = owner;
-            m.AddComponent<BaseAI>();
         }
         return body;
     }
