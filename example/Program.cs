@@ -11,7 +11,10 @@ Host.Scene();
 Host.Fire();
 Host.Hit(Host.Player, Host.Enemy);
 foreach (CharacterBody ally in new[] { Host.Ally, Host.Turret })
-    Console.WriteLine(ally.name + " targets " + (Host.TargetOf(ally) ? Host.TargetOf(ally).name : "nobody"));
+{
+    GameObject target = Host.TargetOf(ally);
+    Console.WriteLine(ally.name + " targets " + (target ? target.name : "nobody"));
+}
 
 public static class Host
 {
