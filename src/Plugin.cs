@@ -135,8 +135,7 @@ namespace SummonFocusFire
         {
             string n = (master.name + " " + body.name).ToLowerInvariant();
             if (n.Contains("turret") || n.Contains("polyp") || n.Contains("flower") || n.Contains("offshoot")) return true;
-            CharacterMotor m = body.characterMotor;
-            return m == null && body.GetComponent<UnityEngine.Rigidbody>() == null;
+            return body.characterMotor == null && body.GetComponent<UnityEngine.Rigidbody>() == null;
         }
 
         /// <summary>
